@@ -89,6 +89,7 @@ namespace IXSALIA.Industrial.Timemaster.Common
 				{
 					if (actionWhenSettingsWereChanged != null)
 						actionWhenSettingsWereChanged(null);
+					NetworkSettings.Settings = valuesAfterDialog;
 					NetworkSettings.SaveAndApply(true);
 					TM6Common.LoadNewFromXml();
 					TM6Common.ValuesFromXml.DHCPEnabled = valuesAfterDialog.EnableDHCP;
