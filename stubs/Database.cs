@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Xml.Serialization;
 
 using IXSALIA.Industrial.Timemaster.Dispatcher;
@@ -206,13 +207,8 @@ namespace IXSALIA.Industrial.Timemaster.Database
 		public bool InsertTimeBooking(TimeBooking booking, bool evaluated, object transaction)
 		{
 			BookingRecord record = new BookingRecord();
-			record.StaffID = booking.StaffID;
-			record.BookingTimestamp = booking.BookingTimestamp;
-			record.BookingType = booking.BookingType;
-			record.MediaID = booking.MediaID;
-			record.MediaType = booking.MediaType;
-			record.DeviceID = booking.DeviceID;
-			record.RebookedDepartment = booking.RebookedDepartment;
+			foreach (FieldInfo field in typeof(TimeBooking).GetFields())
+				field.SetValue(record, field.GetValue(booking));
 			record.Evaluated = evaluated;
 			lock (content)
 			{
