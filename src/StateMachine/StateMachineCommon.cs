@@ -32,8 +32,8 @@ namespace IXSALIA.Industrial.Timemaster.StateMachine
 
         bool SendEvent(DispatcherEventData eventData, out bool handlerAssigned, out int errorCode)
         {
-            int timeout;
-            bool success = client.SendEvent(1, eventData.ToByteArray(), eventData.EventKennung, out timeout, out handlerAssigned, out errorCode);
+            int eventID;
+            bool success = client.SendEvent(ClientType.DispatcherClientType, eventData.ToByteArray(), eventData.EventKennung, out eventID, out handlerAssigned, out errorCode);
             if (!success)
             {
                 LogErrorRelease(string.Format("SendEvent failed: Kennung {0}, errorCode={1}", eventData.EventKennung, errorCode));
@@ -105,8 +105,7 @@ namespace IXSALIA.Industrial.Timemaster.StateMachine
                 }
                 else // darf nicht einbuchen
                 {
-                    int id = eventData.MediaID;
-                    string mediaDetail = id.ToString();
+                    string mediaDetail = eventData.MediaID.ToString();
 
                     SendActuator(false, out errorCode);
 
@@ -369,7 +368,7 @@ namespace IXSALIA.Industrial.Timemaster.StateMachine
 
         private DispatcherEventData CreateLeaveState()
         {
-            DispatcherEventData leaveStateData = new DispatcherEventData(4320);
+            DispatcherEventData leaveStateData = new DispatcherEventData(EventClasses.EVENT_LEAVE_STATE);
             leaveStateData.StateID = stateID;
             return leaveStateData;
         }
