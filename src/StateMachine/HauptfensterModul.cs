@@ -202,11 +202,7 @@ namespace IXSALIA.Industrial.Timemaster.StateMachine {
 		}
 
 		public bool InitFachModul() {
-			bool retVal = true;
-			if (retVal) {
-				retVal = this.WechsleZustand(State.initialized, true);
-			}
-			return retVal;
+			return this.WechsleZustand(State.initialized, true);
 		}
 
 		#endregion
@@ -285,7 +281,7 @@ namespace IXSALIA.Industrial.Timemaster.StateMachine {
 								this.mode = DispatcherEventData.GuiMode.BOOKING_MODE_NORMAL;
 							}
 						}
-						else if (sendEventErrorCode != (uint)ErrorCodes.ERROR_MOP_NO_APPLICATION_TO_SWITCH_TO) {
+						else if (sendEventErrorCode != (int)ErrorCodes.ERROR_MOP_NO_APPLICATION_TO_SWITCH_TO) {
 							retVal = false;
 						}
 					}

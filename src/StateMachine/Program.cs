@@ -28,8 +28,7 @@ namespace IXSALIA.Industrial.Timemaster.StateMachine
 				catch (Exception ex)
 				{
 					Logger.AddExceptionToLog(ex);
-					TerminalAddress TA = new TerminalAddress(0);
-					myConfig = new ConfigClass("localhost", 49155, null, 49153, 3, TA, -1);
+					myConfig = new ConfigClass("localhost", 49155, null, 49153, 3, new TerminalAddress(0), -1);
 				}
 				
 				StateMachineClass.Instance = new StateMachineClass(myConfig);
